@@ -15,6 +15,23 @@ namespace SYREVIK
         Area = 2,
     }
 
+    // 評価方法
+    public enum ClipEvalType
+    {
+        ClipImage = 1,                              // 画像の一致率
+        ClipEvalSimple = 2,                         // ClipXRight と同じゲージ評価
+        ClipXLeft = 3,                              // ゲージ: 黒が左から
+        ClipXRight = 4,                             // ゲージ: 白が左から
+        ClipYBottom = 5,                            // ゲージ: 黒が右から
+        ClipYTop = 6,                               // ゲージ: 白が右から
+        ClipYLeft = 7,                              // ゲージ: 白が上から
+        ClipYRight = 8,                             // ゲージ: 黒が上から
+        ClipXBottom = 9,                            // ゲージ: 黒が下から
+        ClipXTop = 10,                              // ゲージ: 白が下から
+        ClipRLine = 11,                             // 範囲内の位置探索
+        ClipColor = 12,                             // グレーとR,G,Bの一致率
+    }
+
     public class MatchImage : IDisposable
     {
         public const double REQUIRE_RATE = 0.97;
@@ -504,7 +521,7 @@ namespace SYREVIK
             }
 
             // 値は読み取るだけなので、変更不可
-            MatOfByte rtbw = new MatOfByte(target);
+            Mat<byte> rtbw = new Mat<byte>(target);
             var index = rtbw.GetIndexer();
 
             // 行毎に捜査するわけではないので
@@ -578,7 +595,7 @@ namespace SYREVIK
                 return 0;
             }
 
-            double rate = MiscCv.MatchImageArea(_target, match.image,0, match.area.Left, ref match.matchX, ref match.matchY);
+            double rate = MiscCv.MatchImageArea(_target, match.image, ref match.matchX, ref match.matchY);
 
             match.matchRate = rate;
             // The position found is relative to the searched region, so it is shifted back into

@@ -4,7 +4,7 @@ using System.Linq;
 using OpenCvSharp;
 
 using System.Collections.Generic;
-using Misc = SS.Tordafen.TlibFunction;
+using Misc = SYREVIK.Misc;
 
 namespace SYREVIK {
     /// <summary>
@@ -60,10 +60,16 @@ namespace SYREVIK {
                 case SourceImageType.B:
                     return B;
                 case SourceImageType.R256:
+                case SourceImageType.VideoR:
+                case SourceImageType.ExtraVideoR:
                     return R256;
                 case SourceImageType.G256:
+                case SourceImageType.VideoG:
+                case SourceImageType.ExtraVideoG:
                     return G256;
                 case SourceImageType.B256:
+                case SourceImageType.VideoB:
+                case SourceImageType.ExtraVideoB:
                     return B256;
                 default:
                     return RGB;

@@ -7,12 +7,12 @@ using System.Text;
 using System.Diagnostics;
 using System.Threading;
 using System.IO;
-using win32api;
+using Win32API;
 using utils;
 
 using OpenCvSharp;
 using OpenCvSharp.Extensions;
-using Misc = SS.Tordafen.TlibFunction;
+using Misc = SYREVIK.Misc;
 using Size = OpenCvSharp.Size;
 using Point = System.Drawing.Point;
 
@@ -48,7 +48,15 @@ namespace SYREVIK {
         HSV = 7,
         R256 = 8,
         G256 = 9,
-        B256 = 10
+        B256 = 10,
+        None = 0,
+        Video = 11,
+        VideoR = 12,
+        VideoG = 13,
+        VideoB = 14,
+        ExtraVideoR = 15,
+        ExtraVideoG = 16,
+        ExtraVideoB = 17
     }
 
     public class ScreenCapture : IDisposable {
@@ -593,7 +601,7 @@ namespace SYREVIK {
             if (captureConfig.searchStartX >= source.Width || captureConfig.searchStartY >= source.Height)
                 return false;
 
-            MatOfByte3 rgb = new MatOfByte3(source);
+            Mat<Vec3b> rgb = new Mat<Vec3b>(source);
             MatIndexer<Vec3b> indexer = rgb.GetIndexer();
 
             // The indexer takes row first, then column; source must be 8-bit three-channel.

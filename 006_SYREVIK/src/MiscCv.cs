@@ -183,7 +183,7 @@ namespace SYREVIK
                     double sumTemp2 = 0;
                     double sumvec = 0;
       
-                    MatOfDouble m1 = new MatOfDouble(image);
+                    Mat<double> m1 = new Mat<double>(image);
                     MatIndexer<double> idx1 = m1.GetIndexer();
                     for (int v = 0; v < array.Length; v++)
                     {
@@ -369,7 +369,7 @@ namespace SYREVIK
             try
             {
                 Cv2.MatchTemplate(srcImage, tmpImage, result, TemplateMatchModes.CCoeffNormed);
-                MatOfFloat m1 = new MatOfFloat(result);
+                Mat<float> m1 = new Mat<float>(result);
                 MatIndexer<float> idx = m1.GetIndexer();
 
                 for (int j = 0; j < result.Height; j++)
@@ -472,7 +472,7 @@ namespace SYREVIK
             int height = image.Height;
 
 
-            MatOfByte ystrideIdx = new MatOfByte(image);
+            Mat<byte> ystrideIdx = new Mat<byte>(image);
             MatIndexer<byte> idxY = ystrideIdx.GetIndexer();
             int n = 0;
             try

@@ -126,7 +126,7 @@ namespace SYREVIK
             // holding fewer pixels.
             avg = (int)(stdimg.Sum().Val0 / (stdimg.Width * stdimg.Height));
             int smallsum = 0, bigsum = 0;
-            using (var mat = new MatOfByte(stdimg))
+            using (var mat = new Mat<byte>(stdimg))
             {
                 var indexer = mat.GetIndexer();
                 for (int i = 0; i < stdimg.Height; i++)

@@ -56,7 +56,7 @@ namespace SYREVIK
             try
             {
                 Scalar white = new Scalar(255);
-                MatOfByte ystrideIdx = new MatOfByte(image);
+                Mat<byte> ystrideIdx = new Mat<byte>(image);
                 MatIndexer<byte> idxY = ystrideIdx.GetIndexer();
                 for (int x = 0; x < rect.Width; ++x)
                 {

@@ -14,7 +14,6 @@ using Newtonsoft.Json.Linq;
 using Newtonsoft.Json;
 using System.Net.Cache;
 using utils;
-using HRCtrl.RetSys;
 
 namespace SYREVIK
 {

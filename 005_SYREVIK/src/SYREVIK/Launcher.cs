@@ -10,7 +10,7 @@ namespace SYREVIK
 {
     public partial class Launcher : Form
     {
-        public LauncherResult launchAction = LauncherResult.None;
+        public LauncherResult launchAction = LauncherResult.Close;
         public appInfo appinfo;
         public authCheck auth;
 

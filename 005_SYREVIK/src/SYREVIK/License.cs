@@ -64,7 +64,7 @@ namespace SYREVIK
             // WebAPIに問合せて使えるかどうか...
             var result = auth.RegisterLicense(licence);
 
-            switch (result.reason)
+            switch ((LicenseReason)result.reason)
             {
                 case LicenseReason.WebApiError:
                     MessageBox.Show(String.Format("ライセンスの登録に失敗しました。[{0}]", result.reason), "ライセンス登録", MessageBoxButtons.OK, MessageBoxIcon.Hand);

@@ -25,6 +25,18 @@ namespace SYREVIK
         ExpireUse = 1002,
 		[LabeledEnum("ライセンスのバージョンアップが必要です")]
         ReqVersionUp = 1003,
+
+		/// <summary>
+		/// Registration results from register.php.
+		/// </summary>
+		[LabeledEnum("ライセンスが登録されました")]
+		Regular = 2000,
+		[LabeledEnum("期限付きのライセンスが登録されました")]
+		Expire = 2001,
+		[LabeledEnum("ライセンスの登録に失敗しました")]
+		WebApiError = 2002,
+		[LabeledEnum("ライセンスの移行は一定時間行えません")]
+		WebApiTransferError = 2003,
 	}
 
 	public struct RegisterResult

@@ -1,0 +1,7 @@
+class Program
+{
+    static void Main()
+    {
+        System.IO.File.WriteAllText("started.txt", "started");
+    }
+}
