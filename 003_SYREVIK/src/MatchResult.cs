@@ -590,7 +590,7 @@ namespace SYREVIK
 
             // Only checks that the template fits inside the frame. It does not check the area
             // offset.
-            if (!_target.BoundingRect().Contains(bounds)) // テンプレートの指定した位置が　取り込んだ画像範囲内か
+            if (!new Rect(0, 0, _target.Width, _target.Height).Contains(bounds)) // テンプレートの指定した位置が　取り込んだ画像範囲内か
             {
                 return 0;
             }
@@ -613,7 +613,7 @@ namespace SYREVIK
 
             Rect bounds = new Rect(0, 0, match.image.Width, match.image.Height);
 
-            if (!target.BoundingRect().Contains(bounds)) // テンプレートの指定した位置が　取り込んだ画像範囲内か
+            if (!new Rect(0, 0, target.Width, target.Height).Contains(bounds)) // テンプレートの指定した位置が　取り込んだ画像範囲内か
             {
                 return null;
             }

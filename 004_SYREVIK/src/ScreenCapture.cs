@@ -601,10 +601,11 @@ namespace SYREVIK {
             if (captureConfig.searchStartX >= source.Width || captureConfig.searchStartY >= source.Height)
                 return false;
 
-            Mat<Vec3b> rgb = new Mat<Vec3b>(source);
+            // The binary copy has one channel, so it is read as three equal channels.
+            Mat<Vec3b> rgb = new Mat<Vec3b>(source.Channels() == 1 ? source.CvtColor(ColorConversionCodes.GRAY2BGR) : source);
             MatIndexer<Vec3b> indexer = rgb.GetIndexer();
 
-            // The indexer takes row first, then column; source must be 8-bit three-channel.
+            // The indexer takes row first, then column; source must be 8-bit.
             Vec3b baseColor = indexer[captureConfig.searchStartY, captureConfig.searchStartX];
             // 左上とは違う場所を検索
             int left = -1, top = -1;

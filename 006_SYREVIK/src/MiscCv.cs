@@ -67,10 +67,10 @@ namespace SYREVIK
             // take part in the match; srcImage itself is not modified.
             for (int i = 0; i < srcImage.Width * srcImage.Height; ++i)
             {
-                Vec3b pt = srcImage.Get<Vec3b>(i);
+                Vec3b pt = srcImage.Get<Vec3b>(i / srcImage.Width, i % srcImage.Width);
                 if (pt.Item0 != pt.Item1 || pt.Item1 != pt.Item2 || pt.Item2 != pt.Item0)
                 {
-                    matchImage.Set<Scalar>(i, Scalar.Black);
+                    matchImage.Set<Vec3b>(i / srcImage.Width, i % srcImage.Width, new Vec3b(0, 0, 0));
                 }
             }
 
@@ -183,7 +183,9 @@ namespace SYREVIK
                     double sumTemp2 = 0;
                     double sumvec = 0;
       
-                    Mat<double> m1 = new Mat<double>(image);
+                    // The pixels are read as doubles, so the image is converted rather than wrapped.
+                    Mat<double> m1 = new Mat<double>();
+                    image.ConvertTo(m1, MatType.CV_64FC1);
                     MatIndexer<double> idx1 = m1.GetIndexer();
                     for (int v = 0; v < array.Length; v++)
                     {
@@ -234,7 +236,7 @@ namespace SYREVIK
             if (nod > 0)
             {
                 double rate = dif / nod;
-                result.Set<double>(0, 0, rate);
+                result.Set<float>(0, 0, (float)rate);
             }
             else
             {

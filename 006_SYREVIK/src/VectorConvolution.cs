@@ -63,9 +63,9 @@ namespace SYREVIK
 
         public int dir(byte* pix, int x, int y)
         {
-            // Row stride is taken as the width rounded up to a multiple of 4. For example, a width
-            // of 10 gives 12. pix is the centre pixel, so x and y are relative offsets.
-            int linesize = (((stdimg.Width - 1) / 4) + 1) * 4;
+            // Row stride is the Mat's step, the bytes from one row to the next. pix is the centre
+            // pixel, so x and y are relative offsets.
+            int linesize = (int)stdimg.Step();
             int idx = y * linesize + x;
             return pix[idx];
         }
@@ -73,7 +73,7 @@ namespace SYREVIK
         public int dir(byte* pix, int d)
         {
             int dx = 0;
-            int linesize = (((stdimg.Width - 1) / 4) + 1) * 4;
+            int linesize = (int)stdimg.Step();
 
             switch (d)
             {
@@ -115,7 +115,7 @@ namespace SYREVIK
 
         public int checkType(int x, int y)
         {
-            int linesize = (((stdimg.Width - 1) / 4) + 1) * 4;
+            int linesize = (int)stdimg.Step();
             int idx = y * linesize + x;
             int[] drain = new int[8];
             int max, min;

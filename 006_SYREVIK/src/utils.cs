@@ -31,7 +31,7 @@ namespace SYREVIK
 
         public static string buildHash(Mat image, int left, int top, int width, int height)
         {
-            Mat tmp = image[left,top,width,height];
+            Mat tmp = image[new Rect(left, top, width, height)];
             string result = buildHash(tmp);
             tmp.Dispose();
             return result;
@@ -93,14 +93,14 @@ namespace SYREVIK
 
         public static string buildHash256(Mat image, int left, int top, int width, int height)
         {
-            Mat tmp = image[left, top, width, height];
+            Mat tmp = image[new Rect(left, top, width, height)];
             string result = buildHash256(tmp);
             tmp.Dispose();
             return result;
         }
 
         /// <summary>
-        /// One byte per pixel is taken by linear index, so the image is expected to be
+        /// One byte per pixel is taken in row order, so the image is expected to be
         /// single-channel 8-bit. The digest is the same keyed HMAC-SHA1 as the other overloads.
         /// </summary>
         public static string buildHash256(Mat image)
@@ -112,7 +112,7 @@ namespace SYREVIK
                 int len = buffer.Length;
                 for (int i = 0; i < len; ++i)
                 {
-                    buffer[i] = image.Get<byte>(i);
+                    buffer[i] = image.Get<byte>(i / rect.Width, i % rect.Width);
                 }
             }
             catch (Exception ex)

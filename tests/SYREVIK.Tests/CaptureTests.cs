@@ -47,20 +47,22 @@ namespace SYREVIK.Tests
             }
         }
 
-        [Fact]
-        public void WebGameStanderdFindsTheDrawnCorner()
+        [Theory]
+        [InlineData(BaseType.WebGameStanderd)]
+        [InlineData(BaseType.WebGameStanderdBin)]
+        public void CornerSearchFindsTheDrawnCorner(BaseType baseType)
         {
-            // A grey page with the game area drawn from (30, 20).
+            // A dark page with the game area, framed in white, drawn from (30, 20).
             Bitmap page = new Bitmap(160, 120);
             using (Graphics g = Graphics.FromImage(page))
             {
-                g.Clear(Color.Gray);
-                Bitmap game = Helpers.Pattern(100, 80);
-                g.DrawImageUnscaled(game, 30, 20);
+                g.Clear(Color.FromArgb(60, 60, 60));
+                g.DrawImageUnscaled(Helpers.Pattern(100, 80), 30, 20);
+                g.DrawRectangle(Pens.White, 30, 20, 99, 79);
             }
             using (Form form = Helpers.ShowBitmap(page))
             {
-                var config = new CaptureConfig { baseType = BaseType.WebGameStanderd, Width = 100, Height = 80, searchStartX = 5, searchStartY = 40 };
+                var config = new CaptureConfig { baseType = baseType, Width = 100, Height = 80, searchStartX = 5, searchStartY = 40 };
                 var capture = Capture(form, config, false);
                 Assert.Equal(30, capture.TargetLeft);
                 Assert.Equal(20, capture.TargetTop);

@@ -71,6 +71,7 @@ namespace SYREVIK.Tests
             ProcessStartInfo start = new ProcessStartInfo("mono", "\"" + exe + "\" " + args) {
                 WorkingDirectory = workingDirectory,
                 UseShellExecute = false,
+                RedirectStandardOutput = true,
             };
             return Process.Start(start);
         }
