@@ -38,7 +38,7 @@ namespace SYREVIK.Tests
             using (Form form = Helpers.ShowBitmap(pattern))
             {
                 var capture = Capture(form, new CaptureConfig { Width = 120, Height = 90 }, force);
-                Assert.Equal(new Rectangle(40, 50, 120, 90).Location, new System.Drawing.Point(capture.ScreenLeft, capture.ScreenTop));
+                Assert.Equal(new System.Drawing.Point(40, 50), new System.Drawing.Point(capture.ScreenLeft, capture.ScreenTop));
                 AssertShows(capture.images.RGB, pattern);
                 Color c = pattern.GetPixel(7, 3);
                 Assert.Equal((byte)c.R, capture.images.R256.At<byte>(3, 7));
