@@ -436,8 +436,9 @@ static int mask_shift(unsigned long mask)
 	return mask ? __builtin_ctzl(mask) : 0;
 }
 
-/* Copies the source window's pixels at (xs, ys) into the GDI+ graphics that hdc is, at (xd, yd).
- * Only the part that lies inside the window and on the screen is copied. */
+/* Copies the source window's pixels at (xs, ys) into the GDI+ graphics that hdc is, at (xd, yd),
+ * as SRCCOPY does (the only rop the project passes). Only the part that lies inside the window and
+ * on the screen is copied. */
 BOOL BitBlt(void *hdc, int xd, int yd, int w, int h, WindowDC *src, int xs, int ys, uint32_t rop)
 {
 	XWindowAttributes a;
