@@ -454,8 +454,9 @@ BOOL BitBlt(void *hdc, int xd, int yd, int w, int h, WindowDC *src, int xs, int 
 	if (y0 < -origin.y) y0 = -origin.y;
 	if (x1 > a.width) x1 = a.width;
 	if (y1 > a.height) y1 = a.height;
-	if (x1 > DisplayWidth(dpy, DefaultScreen(dpy)) - origin.x) x1 = DisplayWidth(dpy, DefaultScreen(dpy)) - origin.x;
-	if (y1 > DisplayHeight(dpy, DefaultScreen(dpy)) - origin.y) y1 = DisplayHeight(dpy, DefaultScreen(dpy)) - origin.y;
+	int right = DisplayWidth(dpy, DefaultScreen(dpy)) - origin.x, bottom = DisplayHeight(dpy, DefaultScreen(dpy)) - origin.y;
+	if (x1 > right) x1 = right;
+	if (y1 > bottom) y1 = bottom;
 	if (x1 <= x0 || y1 <= y0) return end(0);
 	XImage *img = XGetImage(dpy, src->w, x0, y0, x1 - x0, y1 - y0, AllPlanes, ZPixmap);
 	if (!img) return end(0);
