@@ -95,9 +95,7 @@ namespace SYREVIK
                     }
                     else
                     {
-                        // The code converts with RGB2GRAY even though OpenCV loads images in BGR
-                        // order, so the red and blue weights are applied to the swapped channels.
-                        image = loader.CvtColor(ColorConversionCodes.RGB2GRAY, 0); // グレースケールに変換する
+                        image = loader.CvtColor(ColorConversionCodes.BGR2GRAY, 0); // グレースケールに変換する
                     }
 
                 }
@@ -130,7 +128,7 @@ namespace SYREVIK
                     }
                     else
                     {
-                        image = loader.CvtColor(ColorConversionCodes.RGB2GRAY, 0); // グレースケールに変換する
+                        image = loader.CvtColor(ColorConversionCodes.BGR2GRAY, 0); // グレースケールに変換する
                     }
                 }
             }
@@ -722,7 +720,16 @@ namespace SYREVIK
                         // カラーを３要素の構成により比較
                         case ClipEvalType.ClipColor:
 
-                            rate = matchImageArea(target, match);
+                            if (match.area.Width == 0 || match.area.Height == 0)
+                            {
+                                rate = matchImageArea(target, match);
+                            }
+                            else
+                            {
+                                rtarget = target[match.area];
+                                rate = matchImageArea(rtarget, match);
+                                rtarget.Dispose();
+                            }
 
                             // Stores a provisional quarter score so that a failure in the
                             // per-channel checks still leaves a value below the plain grey score.

@@ -399,8 +399,8 @@ namespace SYREVIK {
         }
 
         /// <summary>
-        /// Crops master at the corner and copies the crop into the top-left of a black Width x
-        /// Height canvas, so short crops are padded with black.
+        /// Crops master at the corner, scales the crop by reduction and copies it into the top-left
+        /// of a black Width x Height canvas, so short crops are padded with black.
         /// </summary>
         private void masterUp(Mat master) {
             Rect r = new Rect();
@@ -428,6 +428,8 @@ namespace SYREVIK {
             }
 
             Mat localCaptured = master[r];
+            // 縮小率に合わせて切り出した画像を縮める
+            Cv2.Resize(localCaptured, localCaptured, new Size(r.Width * captureConfig.reduction, r.Height * captureConfig.reduction));
 
             // TargetとなるMatを作成
             Mat captured = new Mat(new Size(Width, Height), localCaptured.Type(), new Scalar(0, 0, 0));

@@ -187,6 +187,9 @@ namespace SYREVIK
                     Mat<double> m1 = new Mat<double>();
                     image.ConvertTo(m1, MatType.CV_64FC1);
                     MatIndexer<double> idx1 = m1.GetIndexer();
+                    Mat<double> m2 = new Mat<double>();
+                    templ.ConvertTo(m2, MatType.CV_64FC1);
+                    MatIndexer<double> idx2 = m2.GetIndexer();
                     for (int v = 0; v < array.Length; v++)
                     {
                         int ix = array[v].X;
@@ -200,12 +203,13 @@ namespace SYREVIK
 
                             
                             //无操作相同的差值才是有意义的
-                            k = (double)(idx1[j + iy, i + ix] - idx1[j, i]);
+                            k = (double)(idx2[j + iy, i + ix] - idx2[j, i]);
                             refarray[v] = k;
                             sumTemp2 += Math.Abs(k);
                         }
                     }
                     m1.Dispose();
+                    m2.Dispose();
 
                     double rate = 0;
                     //数值间有一定的差异，比如tmp内容存在于srcimage中。 则相差值不会小于255

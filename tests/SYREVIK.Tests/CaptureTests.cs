@@ -71,6 +71,26 @@ namespace SYREVIK.Tests
         }
 
         [Fact]
+        public void AReducedCaptureIsTheWindowAtThatScale()
+        {
+            Bitmap page = new Bitmap(150, 110), half = new Bitmap(75, 55);
+            using (Graphics g = Graphics.FromImage(page))
+            using (Graphics h = Graphics.FromImage(half))
+            {
+                g.Clear(Color.Navy);
+                g.FillRectangle(Brushes.Orange, 40, 20, 60, 50);
+                h.Clear(Color.Navy);
+                h.FillRectangle(Brushes.Orange, 20, 10, 30, 25);
+            }
+            using (Form form = Helpers.ShowBitmap(page))
+            {
+                var capture = Capture(form, new CaptureConfig { Width = 150, Height = 110, reduction = 0.5 }, false);
+                Assert.Equal(new OpenCvSharp.Size(75, 55), capture.images.RGB.Size());
+                AssertShows(capture.images.RGB, half);
+            }
+        }
+
+        [Fact]
         public void AResizeSettlesBeforeTheImagesAreRebuilt()
         {
             using (Form form = Helpers.ShowBitmap(Helpers.Pattern(120, 90)))

@@ -152,7 +152,7 @@ namespace SYREVIK.Tests
 
             using (var manager = new MatchManager<int>())
             {
-                manager.AddImage(0, 7, ClipEvalType.ClipColor, c, SourceImageType.GRAY, new System.Drawing.Rectangle(0, 0, 200, 150), 1, 0.9);
+                manager.AddImage(0, 7, ClipEvalType.ClipColor, c, SourceImageType.GRAY, new System.Drawing.Rectangle(40, 20, 100, 80), 1, 0.9);
                 manager.Match(images);
                 MatchImage node = manager.GetMatchImage(7);
                 Assert.Same(node, manager.rating(node));
@@ -162,6 +162,21 @@ namespace SYREVIK.Tests
                     .Select(t => manager.GetExtraMatchImage(7, t).matchRate).ToArray();
                 Assert.All(channels, r => Assert.True(r > 0.99));
                 Assert.InRange(node.matchRate, 0.99, 1.0001);
+            }
+        }
+
+        [Fact]
+        public void AColourTemplateMatchesTheFrameItWasCutFrom()
+        {
+            Mat frame = Images.Frame();
+            var at = new Rect(60, 30, 20, 16);
+            frame[at].SetTo(new Scalar(255, 0, 0));
+            frame[new Rect(66, 34, 8, 8)].SetTo(new Scalar(0, 0, 255));
+            using (var manager = new MatchManager<int>())
+            {
+                manager.AddImage(0, 1, ClipEvalType.ClipImage, Images.Save(dir, "colour.png", frame[at]), SourceImageType.GRAY, 60, 30, 1, 0.9);
+                Assert.Equal(1, manager.Match(Images.Parse(frame)));
+                Assert.True(manager.GetMatchImage(1).matchRate > 0.99);
             }
         }
 

@@ -81,6 +81,7 @@ namespace SYREVIK.Tests
             Mat flat = new Mat(10, 10, MatType.CV_8UC1, new Scalar(90));
 
             Assert.Equal(1.0, MiscCv.MatchImage2(edge, edge.Clone(), 255));
+            Assert.Equal(0.0, MiscCv.MatchImage2(edge, edge.Flip(FlipMode.Y), 255));
             Assert.Equal(0.0, MiscCv.MatchImage2(flat, flat.Clone(), 255));
         }
 
