@@ -48,6 +48,23 @@ namespace SYREVIK.Tests
         }
 
         [Fact]
+        public void LauncherWithNoServerShowsTheFailure()
+        {
+            appInfo info = server.AppInfo();
+            info.hostAddr = "http://127.0.0.1:9/";
+            authCheck auth = new authCheck(info);
+            Launcher launcher = null;
+            string[] shown = LicenceServer.ClosingMessageBoxes(() => launcher = new Launcher(info, auth));
+            using (launcher)
+            {
+                Assert.Equal(3, shown.Length);
+                Assert.Equal(LicenseReason.ServerError, auth.lastReason);
+                Assert.Equal("ライセンス認証に失敗しました。", Find<Label>(launcher, "lblExpire").Text);
+                Assert.False(Find<Button>(launcher, "btnAppLauncher").Enabled);
+            }
+        }
+
+        [Fact]
         public void LicenceDialogSendsTheKeyAndShowsTheRefusal()
         {
             File.WriteAllText(Path.GetFullPath("local.ini"), "[localinfo]\r\nlicence=OLD-KEY\r\n");

@@ -74,9 +74,15 @@ namespace SYREVIK
            
 
             // Both dates come from infoJson, so the expiry test uses the server's "now" rather
-            // than the local clock. A missing or unparsable value throws here.
-            System.DateTime now = System.DateTime.Parse((string)this.auth.infoJson["now"]);
-            System.DateTime dlExpire = System.DateTime.Parse((string)this.auth.infoJson["dlexpire"]);
+            // than the local clock. They are read only when the server replied: without a reply
+            // initApp has failed and launching is already refused.
+            System.DateTime now = System.DateTime.MinValue;
+            System.DateTime dlExpire = System.DateTime.MinValue;
+            if (this.auth.infoJson != null)
+            {
+                now = System.DateTime.Parse((string)this.auth.infoJson["now"]);
+                dlExpire = System.DateTime.Parse((string)this.auth.infoJson["dlexpire"]);
+            }
 
             // アプリ起動できるかどうかを判定
             switch (appinfo.expireType)
