@@ -582,6 +582,19 @@ namespace SYREVIK
             return rate;
         }
 
+        // 範囲に大きさがあれば範囲内だけを、無ければフレーム全体を探索する
+        double matchImageInArea(Mat target, MatchImage match)
+        {
+            if (match.area.Width == 0 || match.area.Height == 0)
+            {
+                return matchImageArea(target, match);
+            }
+            using (Mat rtarget = target[match.area])
+            {
+                return matchImageArea(rtarget, match);
+            }
+        }
+
         double matchImageArea(Mat _target, MatchImage match)
         {
             Rect bounds = new Rect(0, 0, match.image.Width, match.image.Height);
@@ -662,8 +675,6 @@ namespace SYREVIK
 
                 Mat target = getTarget(match.target);
 
-                Mat rtarget = null;
-
                 // A node aimed at SourceImageType.None is never scored and can never be selected.
                 if(match.target == SourceImageType.None)
                 {
@@ -707,29 +718,13 @@ namespace SYREVIK
                             break;
 
                         case ClipEvalType.ClipRLine:
-                            if (match.area.Width == 0 || match.area.Height == 0)
-                            {
-                                rate = matchImageArea(target, match);
-                                break;
-                            }
-                            rtarget = target[match.area];
-                            rate = matchImageArea(rtarget, match);
-                            rtarget.Dispose();
+                            rate = matchImageInArea(target, match);
                             break;
 
                         // カラーを３要素の構成により比較
                         case ClipEvalType.ClipColor:
 
-                            if (match.area.Width == 0 || match.area.Height == 0)
-                            {
-                                rate = matchImageArea(target, match);
-                            }
-                            else
-                            {
-                                rtarget = target[match.area];
-                                rate = matchImageArea(rtarget, match);
-                                rtarget.Dispose();
-                            }
+                            rate = matchImageInArea(target, match);
 
                             // Stores a provisional quarter score so that a failure in the
                             // per-channel checks still leaves a value below the plain grey score.

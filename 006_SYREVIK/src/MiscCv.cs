@@ -173,6 +173,14 @@ namespace SYREVIK
             dif = 0;
             int nod = 0;
 
+            // The pixels are read as doubles, so both images are converted once rather than wrapped.
+            Mat<double> m1 = new Mat<double>();
+            image.ConvertTo(m1, MatType.CV_64FC1);
+            MatIndexer<double> idx1 = m1.GetIndexer();
+            Mat<double> m2 = new Mat<double>();
+            templ.ConvertTo(m2, MatType.CV_64FC1);
+            MatIndexer<double> idx2 = m2.GetIndexer();
+
             for (int j = 0; j < sizeI.Height; j++)
             {
                 for (int i = 0; i < sizeI.Width; i++)
@@ -183,13 +191,6 @@ namespace SYREVIK
                     double sumTemp2 = 0;
                     double sumvec = 0;
       
-                    // The pixels are read as doubles, so the image is converted rather than wrapped.
-                    Mat<double> m1 = new Mat<double>();
-                    image.ConvertTo(m1, MatType.CV_64FC1);
-                    MatIndexer<double> idx1 = m1.GetIndexer();
-                    Mat<double> m2 = new Mat<double>();
-                    templ.ConvertTo(m2, MatType.CV_64FC1);
-                    MatIndexer<double> idx2 = m2.GetIndexer();
                     for (int v = 0; v < array.Length; v++)
                     {
                         int ix = array[v].X;
@@ -208,8 +209,6 @@ namespace SYREVIK
                             sumTemp2 += Math.Abs(k);
                         }
                     }
-                    m1.Dispose();
-                    m2.Dispose();
 
                     double rate = 0;
                     //数值间有一定的差异，比如tmp内容存在于srcimage中。 则相差值不会小于255
@@ -237,6 +236,8 @@ namespace SYREVIK
                     }
                 }
             }
+            m1.Dispose();
+            m2.Dispose();
             if (nod > 0)
             {
                 double rate = dif / nod;
