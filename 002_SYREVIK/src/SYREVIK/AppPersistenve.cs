@@ -80,13 +80,13 @@ namespace SYREVIK {
 		public FormData() {
 		}
 		/// <summary>
-		/// The key is built from every parent's name joined with dots, ending in the member name,
-		/// for example "Form1.panel1.Text".
+		/// The key is built from the control's name and every parent's name joined with dots, ending
+		/// in the member name, for example "Form1.panel1.Text".
 		/// </summary>
 		public FormData(Control obj, string name) {
 			this.obj = obj;
 			this.MemberName = name;
-			Control o = obj.Parent;
+			Control o = obj;
 			string n = name;
 			string s = ".";
 			while(o != null){
