@@ -363,9 +363,11 @@ namespace SYREVIK {
                     break;
                 case BaseType.WebBottomLeft:
                     r = new Rect();
-                    SearchBasePosLeft(source, ref r, false);
-                    captureRect.Left = r.Left + captureConfig.offsetX;
-                    captureRect.Top = r.Top + captureConfig.offsetY - captureConfig.Height;
+                    // If nothing is found the previous corner is kept.
+                    if (SearchBasePosLeft(source, ref r, false)) {
+                        captureRect.Left = r.Left + captureConfig.offsetX;
+                        captureRect.Top = r.Top + captureConfig.offsetY - captureConfig.Height;
+                    }
                     break;
                 case BaseType.NoxWindow:
                     captureRect.Left = 0;
@@ -489,6 +491,7 @@ namespace SYREVIK {
                 captureBmpGraphics = null;
             } catch (Exception e) {
                 Console.WriteLine("Exception = {0}\r\n{1}", e.Message, e.StackTrace);
+                return null;
             }
             return captureBmp;
         }
@@ -526,13 +529,14 @@ namespace SYREVIK {
                 captureBmpGraphics = null;
             } catch (Exception e) {
                 Console.WriteLine("Exception = {0}\r\n{1}", e.Message, e.StackTrace);
+                return null;
             }
             return captureBmp;
         }
 
         /// <summary>
-        /// Copies from the window's own DC rather than from the screen. Minimised windows and a
-        /// failed DC return null.
+        /// Copies from the window's own DC rather than from the screen. Minimised windows, a failed
+        /// DC and a failed copy return null.
         /// </summary>
         private Bitmap CaptureWindow(IntPtr hWnd) {
             try {
@@ -585,6 +589,7 @@ namespace SYREVIK {
                 Win32API.user32.ReleaseDC(hWnd, dc);
             } catch (Exception e) {
                 Console.WriteLine("Exception = {0}\r\n{1}", e.Message, e.StackTrace);
+                return null;
             }
 
             return captureBmp;
@@ -618,8 +623,10 @@ namespace SYREVIK {
                     break;
                 }
             }
-            if (left == -1)
+            if (left == -1) {
+                rgb.Dispose();
                 return false;
+            }
 
             if (isTop) {
                 // 左右不一致点を上方向に走査

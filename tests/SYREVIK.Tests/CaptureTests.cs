@@ -91,6 +91,23 @@ namespace SYREVIK.Tests
         }
 
         [Fact]
+        public void AParallelScanThatFindsNoBottomEdgeKeepsTheCorner()
+        {
+            Bitmap plain = new Bitmap(100, 80);
+            using (Graphics g = Graphics.FromImage(plain))
+                g.Clear(Color.Teal);
+            using (Form form = Helpers.ShowBitmap(plain))
+            {
+                var capture = new ScreenCapture();
+                capture.SetWnd(form.Handle);
+                capture.SetCaptureConfig(new CaptureConfig { baseType = BaseType.WebBottomLeft, Width = 100, Height = 80 });
+                capture.CaptureScan();
+                Assert.Equal(0, capture.TargetTop);
+                AssertShows(capture.images.RGB, plain);
+            }
+        }
+
+        [Fact]
         public void AResizeSettlesBeforeTheImagesAreRebuilt()
         {
             using (Form form = Helpers.ShowBitmap(Helpers.Pattern(120, 90)))
