@@ -305,9 +305,9 @@ namespace SYREVIK
             string split = "";
             for (int i = 0; i < obj.Count; i++)
             {
-                // Keys and values go in unescaped, so a quote or backslash in either produces
-                // invalid JSON. Only string values are supported, as the existing note says.
-                sb.Append(string.Format("{0}\"{1}\":\"{2}\"", split, obj[i].Key, obj[i].Value));
+                // Keys and values are written as escaped JSON strings. Only string values are
+                // supported, as the existing note says.
+                sb.Append(string.Format("{0}{1}:{2}", split, JsonConvert.ToString(obj[i].Key), JsonConvert.ToString(obj[i].Value)));
                 split = ",";
             }
             sb.Append("}");
@@ -339,7 +339,7 @@ namespace SYREVIK
                 // This builds the same payload as UpdateState, but sends it with Misc.PostRequest
                 // instead of GetApiRequest. The URL therefore has no unq cache-buster and no 10000
                 // ms timeout argument.
-                sb.Append(string.Format("{0}\"{1}\":\"{2}\"", split, obj[i].Key, obj[i].Value));
+                sb.Append(string.Format("{0}{1}:{2}", split, JsonConvert.ToString(obj[i].Key), JsonConvert.ToString(obj[i].Value)));
                 split = ",";
             }
             sb.Append("}");

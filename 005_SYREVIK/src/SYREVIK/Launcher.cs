@@ -146,6 +146,11 @@ namespace SYREVIK
                 {
                     btnVerUp.Visible = false;
                 }
+                // A Minor version at or below "denied" may not launch.
+                if (info.asm.GetName().Version.Minor <= deniedVersion)
+                {
+                    btnAppLauncher.Enabled = false;
+                }
             }
             // The update button is usable only when launching is allowed.
             btnVerUp.Enabled = btnAppLauncher.Enabled;
