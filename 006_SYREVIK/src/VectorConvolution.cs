@@ -314,7 +314,8 @@ namespace SYREVIK
 
         public void Dispose()
         {
-
+            Misc.Dispose(stdimg);
+            Misc.Dispose(kernelImage);
         }
     }
 }

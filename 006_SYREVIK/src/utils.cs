@@ -41,7 +41,7 @@ namespace SYREVIK
         /// Packs a binary image into bits, column by column (x outer, y inner), least significant
         /// bit first. A bit is set only when the pixel equals 255; every other value gives 0. A
         /// transposed image therefore hashes differently. The image is read as single-channel
-        /// bytes.
+        /// bytes; if it can't be read, the result is null.
         /// </summary>
         public static string buildHash(Mat image)
         {
@@ -81,6 +81,7 @@ namespace SYREVIK
             catch (Exception ex)
             {
                 Console.WriteLine("Exception = {0}\r\n{1}", ex.Message, ex.StackTrace);
+                return null;
             }
             string key = "HMAC_KEY_PLACEHOLDER";
             using (HMACSHA1 myhmacsha1 = new HMACSHA1(System.Text.Encoding.UTF8.GetBytes(key)))
@@ -101,7 +102,8 @@ namespace SYREVIK
 
         /// <summary>
         /// One byte per pixel is taken in row order, so the image is expected to be
-        /// single-channel 8-bit. The digest is the same keyed HMAC-SHA1 as the other overloads.
+        /// single-channel 8-bit. The digest is the same keyed HMAC-SHA1 as the other overloads. If
+        /// a pixel can't be read, the result is null.
         /// </summary>
         public static string buildHash256(Mat image)
         {
@@ -118,6 +120,7 @@ namespace SYREVIK
             catch (Exception ex)
             {
                 Console.WriteLine("Exception = {0}\r\n{1}", ex.Message, ex.StackTrace);
+                return null;
             }
             string key = "HMAC_KEY_PLACEHOLDER";
             using (HMACSHA1 myhmacsha1 = new HMACSHA1(System.Text.Encoding.UTF8.GetBytes(key)))
