@@ -111,7 +111,7 @@ namespace SYREVIK
             try
             {
                 // ストリームを取得
-                Stream stream = assembly.GetManifestResourceStream(rcname);
+                using Stream stream = assembly.GetManifestResourceStream(rcname);
 
                 // ImreadModes.Unchanged keeps the resource's own channel count. A 4-channel image
                 // would reach CvtColor with a 3-channel conversion code.
@@ -229,11 +229,15 @@ namespace SYREVIK
 
 
         /// <summary>
-        /// The image is registered before the evaltype check, so a rejected ClipRLine node still
-        /// remains in imageSet even though the call throws.
+        /// A ClipRLine node is rejected before it is made, so nothing is registered for it.
         /// </summary>
         public void AddImage(Int32 parentid, Int32 id, ClipEvalType evaltype, string resource, SourceImageType target, Int32 x, Int32 y, Int32 priority, double require)
         {
+            if (evaltype == ClipEvalType.ClipRLine)
+            {
+                throw new System.ArgumentException("evaltype = " + evaltype.ToString(), "Denied ClipEvalType");
+            }
+
             MatchImage image = new MatchImage(id, parentid, evaltype, resource, target, x, y, priority, require);
             string filename = System.IO.Path.GetFileNameWithoutExtension(resource);
             // Keeps only the text after the last dot of the file name, so "a.b.c.png" gives "c". A
@@ -241,13 +245,9 @@ namespace SYREVIK
             // becomes 0.
             image.name = filename.Substring(filename.LastIndexOf(".") + 1);
 
-            // Re-adding the same id replaces the earlier entry without disposing its images.
+            // Re-adding the same id replaces the earlier entry and releases its images.
+            Misc.Dispose(GetMatchImage(id));
             imageSet[id] = image;
-
-            if (evaltype == ClipEvalType.ClipRLine)
-            {
-                throw new System.ArgumentException("evaltype = " + evaltype.ToString(), "Denied ClipEvalType");
-            }
 
             if(evaltype == ClipEvalType.ClipColor)
             {
@@ -260,6 +260,7 @@ namespace SYREVIK
             string filename = System.IO.Path.GetFileNameWithoutExtension(resource);
             image.name = filename.Substring(filename.LastIndexOf(".") + 1);
 
+            Misc.Dispose(GetMatchImage(id));
             imageSet[id] = image;
 
             if (evaltype == ClipEvalType.ClipColor)
@@ -284,18 +285,21 @@ namespace SYREVIK
             rc = System.IO.Path.Combine(directry, name + "_R" + ext);
             image = new MatchImage(id, -1, ClipEvalType.ClipImage, rc, SourceImageType.ExtraVideoR, 0, 0, 9999, require);
             imageid = string.Format("{0}_R", id);
+            Misc.Dispose(GetExtraMatchImage(id, SourceImageType.ExtraVideoR));
             extraImageSet[imageid] = image;
 
             // G
             rc = System.IO.Path.Combine(directry, name + "_G" + ext);
             image = new MatchImage(id, -1, ClipEvalType.ClipImage, rc, SourceImageType.ExtraVideoG, 0, 0, 9999, require);
             imageid = string.Format("{0}_G", id);
+            Misc.Dispose(GetExtraMatchImage(id, SourceImageType.ExtraVideoG));
             extraImageSet[imageid] = image;
 
             // B
             rc = System.IO.Path.Combine(directry, name + "_B" + ext);
             image = new MatchImage(id, -1, ClipEvalType.ClipImage, rc, SourceImageType.ExtraVideoB, 0, 0, 9999, require);
             imageid = string.Format("{0}_B", id);
+            Misc.Dispose(GetExtraMatchImage(id, SourceImageType.ExtraVideoB));
             extraImageSet[imageid] = image;
         }
 

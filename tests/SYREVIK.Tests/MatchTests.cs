@@ -201,13 +201,13 @@ namespace SYREVIK.Tests
         }
 
         [Fact]
-        public void AddImageRejectsClipRLineAfterRegisteringIt()
+        public void AddImageRejectsClipRLine()
         {
             using (var manager = new MatchManager<int>())
             {
                 string a = Images.Save(dir, "a.png", spriteA);
                 Assert.Throws<ArgumentException>(() => manager.AddImage(0, 9, ClipEvalType.ClipRLine, a, SourceImageType.GRAY, 0, 0, 1, 0.9));
-                Assert.NotNull(manager.GetMatchImage(9));
+                Assert.Null(manager.GetMatchImage(9));
             }
         }
     }
