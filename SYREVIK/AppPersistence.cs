@@ -285,7 +285,6 @@ namespace SYREVIK {
 		/// Any failure during a save is only written to the console and then swallowed.
 		/// </summary>
 		public void save() {
-			FileStream fs = null;
 			try {
 				var controlvalue = _saveControlValue();
 				var data = new PersistenceData(){controlvalue=controlvalue};
@@ -294,15 +293,8 @@ namespace SYREVIK {
 			catch (Exception e) {
 				Console.WriteLine("Exception = {0}\r\n{1}",e.Message,e.StackTrace);
 			}
-			finally {
-				if(fs != null) {
-					fs.Close();
-					fs.Dispose();
-				}
-			}
 		}
 		public void load() {
-			FileStream fs = null;
 			try {
 				PersistenceData data = null;
 				// A missing file leaves every control and object at its current value.
@@ -315,11 +307,6 @@ namespace SYREVIK {
 			}
 			catch (Exception e) {
 				Console.WriteLine("Exception = {0}\r\n{1}",e.Message,e.StackTrace);
-			}
-			finally {
-				if(fs != null) {
-					fs.Close();
-				}
 			}
 		}
 	}

@@ -198,13 +198,13 @@ namespace SYREVIK
                         if (PtInRect(roi, i + ix, j + iy) == true)
                         {
 
-                            double k = (double)(idx1[j + iy, i + ix] - idx1[j, i]);
+                            double k = idx1[j + iy, i + ix] - idx1[j, i];
                             array2[v] = k;
                             sumvec += Math.Abs(k);
 
                             
                             //无操作相同的差值才是有意义的
-                            k = (double)(idx2[j + iy, i + ix] - idx2[j, i]);
+                            k = idx2[j + iy, i + ix] - idx2[j, i];
                             refarray[v] = k;
                             sumTemp2 += Math.Abs(k);
                         }
@@ -473,10 +473,6 @@ namespace SYREVIK
                     new OpenCvSharp.Size(image.Width, image.Height),
                     MatType.CV_8UC1);
             mask.SetIdentity(Scalar.Black);
-            Scalar nn = new Scalar(255);
-            Scalar yy = new Scalar(0);
-            int width = image.Width;
-            int height = image.Height;
 
 
             Mat<byte> ystrideIdx = new Mat<byte>(image);

@@ -4,7 +4,6 @@ using System.Linq;
 using OpenCvSharp;
 
 using System.Collections.Generic;
-using Misc = SYREVIK.Misc;
 
 namespace SYREVIK {
     /// <summary>
@@ -81,7 +80,6 @@ namespace SYREVIK {
         /// else.
         /// </summary>
         public void parseImage(Mat master, double binThres) {
-            Rect rect = new Rect(0, 0, Math.Min(master.Width, RGB.Width), Math.Min(master.Height, RGB.Height));
             master.CopyTo(RGB);
 
             GRAY.Dispose();

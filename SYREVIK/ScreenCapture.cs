@@ -12,7 +12,6 @@ using utils;
 
 using OpenCvSharp;
 using OpenCvSharp.Extensions;
-using Misc = SYREVIK.Misc;
 using Size = OpenCvSharp.Size;
 using Point = System.Drawing.Point;
 
@@ -306,7 +305,6 @@ namespace SYREVIK {
 
         // 並列処理用。画像を取得して抽出するまで
         public void CaptureScan() {
-            Stopwatch stopWatch = Stopwatch.StartNew();
             if (!Win32API.user32.IsWindow(hFirstWnd)) {
                 return;
             }
@@ -580,8 +578,7 @@ namespace SYREVIK {
                 p.Y = 0;
                 Win32API.user32.ClientToScreen(hWnd, ref p);
 
-                // SRCCOPY
-                Win32API.gdi32.BitBlt(memoryHdc, 0, 0, rect.Right, rect.Bottom, dc, p.X - rc.Left + rect.Left, p.Y - rc.Top + rect.Top, 0x00CC0020);
+                Win32API.gdi32.BitBlt(memoryHdc, 0, 0, rect.Right, rect.Bottom, dc, p.X - rc.Left + rect.Left, p.Y - rc.Top + rect.Top, (uint)CopyPixelOperation.SourceCopy);
 
                 captureBmpGraphics.ReleaseHdc(memoryHdc);
                 captureBmpGraphics.Dispose();

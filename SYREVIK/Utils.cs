@@ -18,11 +18,10 @@ namespace SYREVIK
         /// </summary>
         public static string buildHash(string src)
         {
-            string data = src;
             string key = "HMAC_KEY_PLACEHOLDER";
             using (HMACSHA1 myhmacsha1 = new HMACSHA1(System.Text.Encoding.UTF8.GetBytes(key)))
             {
-                byte[] byteArray = System.Text.Encoding.UTF8.GetBytes(data);
+                byte[] byteArray = System.Text.Encoding.UTF8.GetBytes(src);
                 var res = myhmacsha1.ComputeHash(byteArray);
                 myhmacsha1.Clear();
                 return Base32.ToBase32String(res);
@@ -63,7 +62,7 @@ namespace SYREVIK
                     for (int y = 0; y < rect.Height; y++)
                     {
                         if (x < rect.Width &&
-                            (Scalar)(double)idxY[y, x] == white)
+                            (Scalar)idxY[y, x] == white)
                         {
                             bits |= (byte)(1 << bit);
                         }
@@ -195,8 +194,6 @@ namespace SYREVIK
             {
                 return 0;
             }
-            int count = vecdat1.Length;
-            double sqt = Math.Sqrt(vecdat1.Length);
 
             double maxcnt = 0;
             double errcntMax = vecdat1.Length;

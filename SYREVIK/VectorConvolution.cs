@@ -210,7 +210,6 @@ namespace SYREVIK
                 }
             }
 
-            count = 0;
             for (int i = 1; i < stdimg.Height - 1; i++)
             {
                 for (int j = 1; j < stdimg.Width - 1; j++)
@@ -229,7 +228,6 @@ namespace SYREVIK
                             linkTotal[kernelList[fromIndex].type, kernelList[toIndex].type]++;
                         }
                     }
-                    count++;
                 }
             }
         }
