@@ -305,8 +305,7 @@ namespace SYREVIK
             string split = "";
             for (int i = 0; i < obj.Count; i++)
             {
-                // Keys and values are written as escaped JSON strings. Only string values are
-                // supported, as the existing note says.
+                // Keys and values are written as escaped JSON strings.
                 sb.Append(string.Format("{0}{1}:{2}", split, JsonConvert.ToString(obj[i].Key), JsonConvert.ToString(obj[i].Value)));
                 split = ",";
             }

@@ -745,19 +745,19 @@ namespace SYREVIK
                                 mionr.target = SourceImageType.VideoR; mionr.area.Left = match.matchX; mionr.area.Top = match.matchY; rating(new List<MatchImage>() { mionr });
                                 MatchImage miong = GetExtraMatchImage(match.id, SourceImageType.VideoG);
                                 miong.target = SourceImageType.VideoG; miong.area.Left = match.matchX; miong.area.Top = match.matchY; rating(new List<MatchImage>() { miong });
-                                MatchImage miub = GetExtraMatchImage(match.id, SourceImageType.VideoB);
-                                miub.target = SourceImageType.VideoB; miub.area.Left = match.matchX; miub.area.Top = match.matchY; rating(new List<MatchImage>() { miub });
+                                MatchImage mionb = GetExtraMatchImage(match.id, SourceImageType.VideoB);
+                                mionb.target = SourceImageType.VideoB; mionb.area.Left = match.matchX; mionb.area.Top = match.matchY; rating(new List<MatchImage>() { mionb });
 
                                 // All three channels must reach require individually. The final
                                 // score is then the average of the grey rate and the three channel
                                 // rates.
-                                if ((mionr.matchRate < match.require || miong.matchRate < match.require) || miub.matchRate < match.require)
+                                if ((mionr.matchRate < match.require || miong.matchRate < match.require) || mionb.matchRate < match.require)
                                 {
                                     rate = 0;
                                 }
                                 else
                                 {
-                                    rate = (rate + mionr.matchRate + miong.matchRate + miub.matchRate) / 4.0;
+                                    rate = (rate + mionr.matchRate + miong.matchRate + mionb.matchRate) / 4.0;
                                 }
                                 match.matchRate = rate;
                             }

@@ -25,7 +25,7 @@ namespace SYREVIK
         /// The eight neighbour offsets run clockwise from straight up, in the same order as the
         /// cases of dir(pix, d).
         /// </summary>
-        Point[] ptost = {
+        Point[] neighbours = {
                                 new Point( 0, -1),
                                 new Point( 1, -1),
                                 new Point( 1,  0),
@@ -219,7 +219,7 @@ namespace SYREVIK
                     int fromIndex = (i - 1) * (stdimg.Width - 2) + (j - 1);
                     for (int k = 0; k < 8; k++)
                     {
-                        Point pt = ptost[k];
+                        Point pt = neighbours[k];
                         // Only neighbours that are themselves inner pixels are counted. Each
                         // adjacent pair is therefore counted once from each side.
                         if ((i + pt.Y > 0) && (i + pt.Y <= stdimg.Height - 2) && (j + pt.X > 0) && (j + pt.X <= stdimg.Width - 2))

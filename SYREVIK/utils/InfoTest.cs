@@ -53,10 +53,10 @@ namespace utils
             Buffer = string.Format("WorkingArea:{0}",SystemInformation.WorkingArea);
 
 			// CPUの情報
-			var watDp = new ManagementClass("Win32_Processor");
+			var cpu = new ManagementClass("Win32_Processor");
 			// One pair of core counts is appended per processor instance, so a multi-socket
 			// machine produces repeated lines.
-			foreach (ManagementObject aItem in watDp.GetInstances())
+			foreach (ManagementObject aItem in cpu.GetInstances())
 			{
 				this.Buffer = string.Format("NumberOfCores:{0}",Convert.ToInt32(aItem.GetPropertyValue("NumberOfCores")));
 				this.Buffer = string.Format("NumberOfLogicalProcessors:{0}",Convert.ToInt32(aItem.GetPropertyValue("NumberOfLogicalProcessors")));
